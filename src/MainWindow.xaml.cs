@@ -21,6 +21,7 @@ using System.Net.NetworkInformation;
 using System.Windows.Input;
 using DeviceId;
 using System.Windows.Threading;
+using appLauncherClient;
 
 namespace lorvaNia
 {
