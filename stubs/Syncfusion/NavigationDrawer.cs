@@ -12,7 +12,6 @@ namespace Syncfusion.UI.Xaml.NavigationDrawer
     public enum DisplayMode
     {
         Expanded,
-        Minimal,
     }
 
     public class NavigationItem : TreeViewItem
@@ -29,7 +28,6 @@ namespace Syncfusion.UI.Xaml.NavigationDrawer
     {
         private readonly TreeView itemList = new TreeView { Width = 200 };
         private readonly ContentPresenter contentPresenter = new ContentPresenter();
-        private DisplayMode displayMode = DisplayMode.Expanded;
 
         public SfNavigationDrawer()
         {
@@ -52,17 +50,9 @@ namespace Syncfusion.UI.Xaml.NavigationDrawer
         }
 
         /// <summary>
-        /// Expanded shows the list of items beside the content; Minimal hides it.
+        /// Expanded, the only mode: the list of items always shows beside the content.
         /// </summary>
-        public DisplayMode DisplayMode
-        {
-            get => displayMode;
-            set
-            {
-                displayMode = value;
-                itemList.Visibility = value == DisplayMode.Expanded ? Visibility.Visible : Visibility.Collapsed;
-            }
-        }
+        public DisplayMode DisplayMode { get; set; } = DisplayMode.Expanded;
 
         private void ItemList_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
