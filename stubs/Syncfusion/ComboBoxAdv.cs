@@ -1,6 +1,7 @@
 // Stand-in for Syncfusion's ComboBoxAdv, written for lorvaNia: the package is not served here.
-// With AllowMultiSelect, a click on an item adds it to SelectedItems or removes it from there, and
-// the box shows the selected items' text.
+// With AllowMultiSelect, a choice of an item in the open drop-down adds it to SelectedItems or
+// removes it from there, and the box shows the selected items' text.
+using System;
 using System.Collections;
 using System.Linq;
 using System.Windows;
@@ -17,6 +18,7 @@ namespace Syncfusion.Windows.Tools.Controls
         // A hidden item that stays selected, so that the box shows the selection's summary.
         private readonly ComboBoxItem summaryItem = new ComboBoxItem { Visibility = Visibility.Collapsed };
         private bool allowMultiSelect;
+        private bool choosing;
         private IList selectedItems;
 
         public bool AllowMultiSelect
@@ -52,15 +54,28 @@ namespace Syncfusion.Windows.Tools.Controls
                 return;
             }
 
-            if (selectedItems.Contains(item))
+            // Only a choice made in the open drop-down toggles the item. The wheel and the arrow
+            // keys also change the selection of a closed box; that only brings the summary back.
+            if (IsDropDownOpen || choosing)
             {
-                selectedItems.Remove(item);
-            }
-            else
-            {
-                selectedItems.Add(item);
+                if (selectedItems.Contains(item))
+                {
+                    selectedItems.Remove(item);
+                }
+                else
+                {
+                    selectedItems.Add(item);
+                }
             }
             ShowSelection();
+        }
+
+        protected override void OnDropDownClosed(EventArgs e)
+        {
+            base.OnDropDownClosed(e);
+            // A choice made with the keyboard (Enter) is selected just after the drop-down closes.
+            choosing = true;
+            Dispatcher.BeginInvoke(new Action(() => choosing = false));
         }
 
         private void ShowSelection()
