@@ -116,7 +116,7 @@ namespace lorvaNia
                             File.Delete(zipDir);
                         }
 
-                        BlobDownloadInfo download = blobClient.Download();
+                        using BlobDownloadInfo download = blobClient.Download();
                         using (FileStream downloadFileStream = File.OpenWrite(zipDir))
                         {
                             await download.Content.CopyToAsync(downloadFileStream);

@@ -44,7 +44,8 @@ namespace lorvaNia
 
                 IEnumerable<OrgGroup> userGroupResults = JsonConvert.DeserializeObject<IEnumerable<OrgGroup>>(x);
 
-                foreach (var item in orgGroupResults)
+                // An org with no groups gives a null result and an empty list.
+                foreach (var item in orgGroupResults ?? new List<OrgGroup>())
                 {
 
                     var comboBoxItem = new Syncfusion.Windows.Tools.Controls.ComboBoxItemAdv() { Tag = item.Groupid, Content = item.Groupname };

@@ -117,9 +117,14 @@ namespace lorvaNia
                     Global.LogEvent("Launch: " + appConfig.DisplayName);
                     Global.SetStatus("Downloading application...");
                     var cbp = (OrgComboBoxPairs)mainWindow.orgList.SelectedItem;
+                    // While the org list is being reloaded no org is selected, so this waits for
+                    // the selection to come back.
                     if (cbp == null)
                         do
-                        { }
+                        {
+                            await System.Threading.Tasks.Task.Delay(100);
+                            cbp = (OrgComboBoxPairs)mainWindow.orgList.SelectedItem;
+                        }
                         while (cbp == null);
 
                     string zipFileName;
@@ -165,6 +170,7 @@ namespace lorvaNia
                     }
 
                     System.Windows.Forms.Cursor.Current = Cursors.Default;
+                    System.Windows.Forms.Application.UseWaitCursor = false;
                     cmdButton.IsEnabled = true;
                     Global.SetStatus("Ready");
 
@@ -177,6 +183,11 @@ namespace lorvaNia
             }
             catch (Exception e)
             {
+                // A failed launch gives the button back and clears the wait cursor, as a finished
+                // one does.
+                if (cmdButton != null) cmdButton.IsEnabled = true;
+                System.Windows.Forms.Application.UseWaitCursor = false;
+
                 // This HResult is reported as Access being missing or corrupt; every other
                 // exception gets the generic error message.
                 if (e.HResult == -2147467259)
@@ -252,9 +263,9 @@ namespace lorvaNia
                             retryDownload = true;
                             break;
                         default:
-                            // Any other failure ends the loop without a message.
-                            extracting = false;
-                            break;
+                            // Any other failure goes to AppStart, which shows it and starts
+                            // nothing.
+                            throw;
                     }
                 }
             }
@@ -334,7 +345,7 @@ namespace lorvaNia
             {
                 string appName = string.Empty;
                 string arguments = string.Empty;
-                Process process = new Process();
+                using Process process = new Process();
                 ProcessStartInfo startInfo = new ProcessStartInfo();
 
                 switch (ext)
@@ -395,7 +406,7 @@ namespace lorvaNia
                 string msgText = string.Empty;
                 bool goodToRun = true;
                 var appPath = Global.is64Bit && !string.IsNullOrEmpty(appConfig.StartCommand64) ? appConfig.StartCommand64 : appConfig.StartCommand86;
-                Process process = new Process();
+                using Process process = new Process();
                 ProcessStartInfo startInfo = new ProcessStartInfo();
 
 

@@ -151,7 +151,7 @@ namespace lorvaNia
                                 DateTime startTime = DateTime.UtcNow;
                                 // Gives up after 30 seconds and returns before either move, so the
                                 // running exe stays in place.
-                                while (!File.Exists(newExe))
+                                while (!File.Exists(Path.Combine(downloadPath, Global.ClientExeName)))
                                 {
                                     if(startTime.AddSeconds(30) < DateTime.UtcNow)
                                     {
@@ -280,8 +280,9 @@ namespace lorvaNia
                     }
                 }
 
-                // The add button has no badge image and no AppConfig tag, so it is skipped.
-                if (button.Name != "btnAdd")
+                // The add button and the sample button have no badge image and no AppConfig tag,
+                // so they are skipped.
+                if (button.Name != "btnAdd" && appConfig != null)
                 {
                     SetMaintenanceMode(appConfig, button, maintenanceMessage, remoteZipUpload86, remoteZipUpload64);
                 }
@@ -308,17 +309,18 @@ namespace lorvaNia
             if (args.Length > 0)
             {
                 // Joined first so that a shortcut path containing spaces is recognised. Anything
-                // else is read as an app id followed by an org id, so two arguments are expected.
+                // else is read as an app id followed by an org id, so two arguments are expected
+                // and a single one is ignored.
                 // The path is lower-cased before the extension test, so appExtention must be lower
                 // case to match.
                 string str = string.Join(" ", args);
                 if (File.Exists(str) && str.ToLower().EndsWith(Global.appExtention))
                 {
-                    ShortcutFile shortcut = JsonConvert.DeserializeObject<ShortcutFile>(new StreamReader(str).ReadToEnd());
+                    ShortcutFile shortcut = JsonConvert.DeserializeObject<ShortcutFile>(File.ReadAllText(str));
                     Global.appToLaunch = shortcut.AppID;
                     Global.orgToLaunch = shortcut.OrgID;
                 }
-                else
+                else if (args.Length > 1)
                 {
                     Global.appToLaunch = args[0];
                     Global.orgToLaunch = args[1];

@@ -19,7 +19,7 @@ namespace lorvaNia
 		}
 		public const int WM_COPYDATA = 0x004A;
 
-		[DllImport("User32.dll")]
+		[DllImport("User32.dll", SetLastError = true)]
 		static extern int SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, ref COPYDATASTRUCT lParam);
 
 		/// <summary>

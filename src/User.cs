@@ -103,6 +103,7 @@ namespace lorvaNia
                 {
                     // Any other error from the silent request ends the login after logging.
                     Global.LogEvent($"Error Acquiring Token Silently:{Environment.NewLine}{ex}", false);
+                    System.Windows.Forms.Application.UseWaitCursor = false;
                     return;
                 }
                 
@@ -143,6 +144,7 @@ namespace lorvaNia
             }
             catch (Exception ex)
             {
+                System.Windows.Forms.Application.UseWaitCursor = false;
                 Global.ShowErrorMsg(ex);
             }
         }
@@ -188,9 +190,8 @@ namespace lorvaNia
                         authResult = null;
                         IPublicClientApplication app = App.PublicClientApp;
                         var accounts = await app.GetAccountsAsync();
-                        // The cache entry is removed before the silent request, which still passes
-                        // that account taken from the list read above.
-                        await App.PublicClientApp.RemoveAsync(accounts.FirstOrDefault());
+                        // The account stays in the cache, so its refresh token can get the new
+                        // token without a prompt.
                         IAccount firstAccount = accounts.FirstOrDefault();
                         authResult = await app.AcquireTokenSilent(scopes, firstAccount)
                             .ExecuteAsync();

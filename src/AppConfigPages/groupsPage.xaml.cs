@@ -118,8 +118,9 @@ namespace lorvaNia.AppConfigPages
             {
                 var row = (OrgGroup)((FrameworkElement)e.Source).DataContext;
                 var result = PromptDialog.Prompt("Enter the new name for the group.", Global.AppTitle, row.Groupname, PromptDialog.InputType.Text);
-                // An unchanged name makes no call. Rename has no minimum length, unlike add.
-                if (result != null && result != row.Groupname)
+                // An unchanged name makes no call, and as with add, names shorter than 3
+                // characters are ignored without a message.
+                if (result != null && result.Length >= 3 && result != row.Groupname)
                 {
                     if (Global.inDemoMode)
                     {
