@@ -71,9 +71,9 @@ namespace lorvaNia
                     // From here on, zipDir holds the full file path, not the folder.
                     zipDir = Path.Combine(zipDir, fileName);
 
-                    var blobHelper = await BlobConnection(Global.primaryStorageName, Global.primaryStorageKey, true);
+                    var connectionString = await BlobConnection(Global.primaryStorageName, Global.primaryStorageKey, true);
 
-                    var containerClient = new BlobServiceClient(blobHelper).GetBlobContainerClient(orgContainerName.ToLower());
+                    var containerClient = new BlobServiceClient(connectionString).GetBlobContainerClient(orgContainerName.ToLower());
                     BlobClient blobClient = containerClient.GetBlobClient(fileName);
                     bool blobExists;
                     // A failing existence check on the primary counts as "missing", so the
@@ -90,8 +90,8 @@ namespace lorvaNia
 
                     if (!blobExists)
                     {
-                        var blobHelper2 = await BlobConnection(Global.secondaryStorageName, Global.secondaryStorageKey, false);
-                        containerClient = new BlobServiceClient(blobHelper2).GetBlobContainerClient(orgContainerName.ToLower());
+                        var secondaryConnectionString = await BlobConnection(Global.secondaryStorageName, Global.secondaryStorageKey, false);
+                        containerClient = new BlobServiceClient(secondaryConnectionString).GetBlobContainerClient(orgContainerName.ToLower());
                         blobClient = containerClient.GetBlobClient(fileName);
                         if (!blobClient.Exists())
                         {
@@ -168,9 +168,9 @@ namespace lorvaNia
             {
                 Mouse.OverrideCursor = Cursors.Wait;
 
-                var blobHelper = await BlobConnection(storageName, storageKey, primary);
+                var connectionString = await BlobConnection(storageName, storageKey, primary);
 
-                var containerClient = new BlobServiceClient(blobHelper).GetBlobContainerClient(orgContainerName.ToLower());
+                var containerClient = new BlobServiceClient(connectionString).GetBlobContainerClient(orgContainerName.ToLower());
                 containerClient.CreateIfNotExists();
 
                 // max storage limit check
@@ -206,13 +206,13 @@ namespace lorvaNia
         /// </summary>
         public static bool ContainerAtMaxSize(BlobContainerClient containerClient)
         {
-            long i = 0;
+            long totalBytes = 0;
             foreach (var blob in containerClient.GetBlobs())
             {
-                i += (int)blob.Properties.ContentLength;
+                totalBytes += (int)blob.Properties.ContentLength;
             }
-            Global.LogEvent("Storage usage: " + (i / 1024 / 1024).ToString() + " MB", false);
-            var gb = (float)i / 1024 / 1024 / 1024;
+            Global.LogEvent("Storage usage: " + (totalBytes / 1024 / 1024).ToString() + " MB", false);
+            var gb = (float)totalBytes / 1024 / 1024 / 1024;
             if (gb > Global.maxContainerGB)
             {
                 Global.ShowInfoMsg("Your container is " + gb.ToString("#.##") + " GB which exceeds the max storage capacity of 5 GB per organization.  Please remove any old deployment Zip packages.", "Exceeded Storage Container Limit", TaskDialogIcon.Warning, false, false);

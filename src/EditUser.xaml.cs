@@ -40,9 +40,9 @@ namespace lorvaNia
                 string results = await SQL.GetOrgGroups(Global.selectedOrgID);
                 IEnumerable<OrgGroup> orgGroupResults = JsonConvert.DeserializeObject<IEnumerable<OrgGroup>>(results);
 
-                string x = await SQL.GetUserOrgGroups(Global.selectedOrgID,orgUsers.UserKey);
+                string userResults = await SQL.GetUserOrgGroups(Global.selectedOrgID,orgUsers.UserKey);
 
-                IEnumerable<OrgGroup> userGroupResults = JsonConvert.DeserializeObject<IEnumerable<OrgGroup>>(x);
+                IEnumerable<OrgGroup> userGroupResults = JsonConvert.DeserializeObject<IEnumerable<OrgGroup>>(userResults);
 
                 // An org with no groups gives a null result and an empty list.
                 foreach (var item in orgGroupResults ?? new List<OrgGroup>())

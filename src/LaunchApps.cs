@@ -156,12 +156,12 @@ namespace lorvaNia
                     {
                         // Assumes the button content is a DockPanel whose children 0 and 2 are
                         // Images; any other layout throws an invalid cast here.
-                        DockPanel p = (DockPanel)cmdButton.Content;
-                        Image img1 = (Image)p.Children[0];
-                        Image img3 = (Image)p.Children[2];
+                        DockPanel buttonPanel = (DockPanel)cmdButton.Content;
+                        Image img = (Image)buttonPanel.Children[0];
+                        Image maintenanceIcon = (Image)buttonPanel.Children[2];
                         string iconPath = Global.GetIconPath(appConfig);
-                        img1.Source = ImageHelper.GetLocalBitmapImage(new Uri(iconPath));
-                        img3.Visibility = Visibility.Hidden;
+                        img.Source = ImageHelper.GetLocalBitmapImage(new Uri(iconPath));
+                        maintenanceIcon.Visibility = Visibility.Hidden;
                         Global.SetStatus("Launching " + appConfig.DisplayName);
                         // The machine name is sent only when the org allows it; the flag before
                         // PrivateLabel is true when the launch came through appToLaunch.
@@ -498,7 +498,7 @@ namespace lorvaNia
                 Global.ShowErrorMsg(ex);
             }
         }
-        public static void CreateDesktopShortcut(AppConfig appConfig, ComboBox OrgID)
+        public static void CreateDesktopShortcut(AppConfig appConfig, ComboBox orgList)
         {
             try
             {
@@ -548,17 +548,16 @@ namespace lorvaNia
         /// </summary>
         private static void DblaunchFileCreate(AppConfig appConfig, string dblaunchFile)
         {
-            string orgID = Global.selectedOrgID;
-            var qsDL = new ShortcutFile
+            var shortcutFile = new ShortcutFile
             {
                 AppID = appConfig.AppKey,
-                OrgID = orgID,
+                OrgID = Global.selectedOrgID,
             };
 
             using (StreamWriter file = File.CreateText(dblaunchFile))
             {
                 var serializer = new JsonSerializer();
-                serializer.Serialize(file, qsDL);
+                serializer.Serialize(file, shortcutFile);
             }
         }
     }

@@ -86,7 +86,7 @@ namespace lorvaNia
             // The first check comes after updateTimerInitalSec seconds. After that the interval
             // switches to updateTimerMin minutes.
             timer.Interval = TimeSpan.FromSeconds(Global.updateTimerInitalSec);
-            timer.Tick += delegate (object e, EventArgs s)
+            timer.Tick += delegate (object sender, EventArgs e)
             {
                 AutoUpdater.Start(Global.UpdateAppCast);
 
@@ -100,7 +100,7 @@ namespace lorvaNia
             DispatcherTimer timerMaintenance = new DispatcherTimer();
             // Unlike the update timer, the first delay here is in minutes.
             timerMaintenance.Interval = TimeSpan.FromMinutes(Global.maintenanceModeInital);
-            timerMaintenance.Tick += delegate (object e, EventArgs s)
+            timerMaintenance.Tick += delegate (object sender, EventArgs e)
             {
                 // Ticks run on the UI thread, so the button updates in ClearMaintenanceMode happen
                 // there.

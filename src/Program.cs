@@ -32,14 +32,14 @@ namespace lorvaNia
             string processName = proc.ProcessName.Replace(".vshost", "");
 
             //If the process is already running
-            var processes = System.Diagnostics.Process.GetProcesses().FirstOrDefault(x =>
+            var runningInstance = System.Diagnostics.Process.GetProcesses().FirstOrDefault(x =>
                       (x.ProcessName == processName
                       || x.ProcessName == proc.ProcessName
                       || x.ProcessName == proc.ProcessName + ".vshost")
                       && x.Id != proc.Id);
 
             //If another instance of the app is not running
-            if (processes == null)
+            if (runningInstance == null)
             {
                 var application = new App();
                 var mainWindow = new MainWindow();
@@ -48,9 +48,9 @@ namespace lorvaNia
                 MainWindow.HandleParameter(args);
                 application.Run(mainWindow);
             }
-            else if (processes != null && args.Length == 0)
+            else if (runningInstance != null && args.Length == 0)
             {
-                var hWnd = processes.MainWindowHandle;
+                var hWnd = runningInstance.MainWindowHandle;
 
                 // Iconic means that the window is minimized
                 // A minimized window will not make a sound when SetForegroundWindow is called.
@@ -65,7 +65,7 @@ namespace lorvaNia
                 // Arguments are joined with single spaces, so the receiver cannot tell one
                 // argument containing a space from two separate arguments.
                 var msg = string.Join(" ", args);
-                UnsafeNative.SendMessage(processes.MainWindowHandle, msg);
+                UnsafeNative.SendMessage(runningInstance.MainWindowHandle, msg);
             }
         }
 

@@ -57,9 +57,9 @@ namespace lorvaNia.AppConfigPages
                             var appGroupResults = JsonConvert.DeserializeObject<IEnumerable<OrgGroup>>(await SQL.GetAppGroups(this.currentAppKey));
                             if (appGroupResults != null)
                             {
-                                foreach (var item2 in appGroupResults)
+                                foreach (var appGroup in appGroupResults)
                                 {
-                                    if (item2.Groupid == grp.Groupid)
+                                    if (appGroup.Groupid == grp.Groupid)
                                     {
                                         this._selectedGroups.Add(item);
                                     }
@@ -125,17 +125,17 @@ namespace lorvaNia.AppConfigPages
                 // Only Add and Remove are handled; other actions, such as Reset, write nothing.
                 if (e.Action == NotifyCollectionChangedAction.Add)
                 {
-                    foreach (ComboBoxItemAdv x in e.NewItems)
+                    foreach (ComboBoxItemAdv item in e.NewItems)
                     {
-                        await SQL.AddAppGroup(this.currentAppKey, (int)x.Tag);
+                        await SQL.AddAppGroup(this.currentAppKey, (int)item.Tag);
                     }
                 }
 
                 if (e.Action == NotifyCollectionChangedAction.Remove)
                 {
-                    foreach (ComboBoxItemAdv x in e.OldItems)
+                    foreach (ComboBoxItemAdv item in e.OldItems)
                     {
-                        await SQL.DeleteAppGroup(this.currentAppKey, (int)x.Tag);
+                        await SQL.DeleteAppGroup(this.currentAppKey, (int)item.Tag);
                     }
                 }
             }
@@ -224,8 +224,8 @@ namespace lorvaNia.AppConfigPages
                     this.myWindow.isNew = false;
 
                     // add to side navigation
-                    var x = new NavigationItem() { Header = this.myWindow.appConfig.AppName, Tag = this.currentAppKey };
-                    this.myWindow.AppList.Items.Add(x);
+                    var navigationItem = new NavigationItem() { Header = this.myWindow.appConfig.AppName, Tag = this.currentAppKey };
+                    this.myWindow.AppList.Items.Add(navigationItem);
 
                     await mainWindow.GetApps(Global.selectedOrgID);
                 }
@@ -324,13 +324,13 @@ namespace lorvaNia.AppConfigPages
                     {
                         // The secondary upload runs only after the primary returns a date. Its own
                         // result is not checked, and the primary's date is the one recorded.
-                        var d = await BlobHelper.Upload(Global.primaryStorageName, Global.primaryStorageKey, Global.selectedOrgID, uploadFile, true);
-                        if (d != null)
+                        var uploadDate = await BlobHelper.Upload(Global.primaryStorageName, Global.primaryStorageKey, Global.selectedOrgID, uploadFile, true);
+                        if (uploadDate != null)
                         {
                             await BlobHelper.Upload(Global.secondaryStorageName, Global.secondaryStorageKey, Global.selectedOrgID, uploadFile, false);
                             Global.ToastNotification(Global.AppTitle, "Zip file successfully uploaded.", NotificationType.Success);
                             uploadResults.FileName = uploadFile.Name;
-                            uploadResults.UploadDate = d;
+                            uploadResults.UploadDate = uploadDate;
                             return uploadResults;
                         }
                         else
@@ -356,13 +356,13 @@ namespace lorvaNia.AppConfigPages
         {
             try
             {
-                var e1 = await this.UploadZip();
-                if (e1 != null)
+                var uploadResults = await this.UploadZip();
+                if (uploadResults != null)
                 {
-                    this.TxtZip64.Text = e1.FileName;
+                    this.TxtZip64.Text = uploadResults.FileName;
                     // The upload date is written to the model directly because it has no bound
                     // control on this form.
-                    this.myWindow.appConfig.ZipUploadDate64 = e1.UploadDate;
+                    this.myWindow.appConfig.ZipUploadDate64 = uploadResults.UploadDate;
                 }
             }
             catch (Exception x)
@@ -375,11 +375,11 @@ namespace lorvaNia.AppConfigPages
         {
             try
             {
-                var e1 = await this.UploadZip();
-                if (e1 != null)
+                var uploadResults = await this.UploadZip();
+                if (uploadResults != null)
                 {
-                    this.TxtZip86.Text = e1.FileName;
-                    this.myWindow.appConfig.ZipUploadDate86 = e1.UploadDate;
+                    this.TxtZip86.Text = uploadResults.FileName;
+                    this.myWindow.appConfig.ZipUploadDate86 = uploadResults.UploadDate;
                 }
             }
             catch (Exception x)
