@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -120,7 +119,6 @@ namespace lorvaNia
             var appList = JsonConvert.DeserializeObject<IEnumerable<OrgAppList>>(appListJson);
             if (appList is not null)
             {
-                Icon errorIcon = new Icon(SystemIcons.Exclamation, 40, 40);
                 foreach (var app in appList)
                 {
                     // Archived apps keep their entry but get a "(!) " prefix. Tag holds the key
